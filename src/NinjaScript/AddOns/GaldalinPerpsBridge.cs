@@ -66,9 +66,9 @@ namespace NinjaTrader.NinjaScript.AddOns
 
         /// <summary>
         /// Every request path is appended to this base, so paths handed to Send and Get start with
-        /// a slash.
+        /// a slash. The environment variable GALDALIN_PERPS_BASE replaces it, read once.
         /// </summary>
-        const string Base = "https://developers.myfundedperpetuals.com/v1";
+        static readonly string Base = Environment.GetEnvironmentVariable("GALDALIN_PERPS_BASE") ?? "https://developers.myfundedperpetuals.com/v1";
         /// <summary>
         /// Used as the log prefix label and, lowercased, inside every client order id.
         /// </summary>
