@@ -18,7 +18,7 @@ using System.Web.Script.Serialization;
 
 namespace PerpsVenue
 {
-    public sealed class Venue : IDisposable
+    public sealed class Venue
     {
         public readonly object Gate = new object();
         public List<Dictionary<string, object>> Accounts, Markets, Positions, Orders;
@@ -76,8 +76,6 @@ namespace PerpsVenue
             new Thread(Loop) { IsBackground = true }.Start();
             return url;
         }
-
-        public void Dispose() { listener.Close(); }
 
         void Loop()
         {

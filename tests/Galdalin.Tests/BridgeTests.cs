@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using System.Threading.Tasks;
 using NinjaTrader.Core;
 using NinjaTrader.NinjaScript.AddOns;
 using PerpsVenue;
