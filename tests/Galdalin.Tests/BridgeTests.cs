@@ -116,6 +116,10 @@ public class BridgeTests
         Assert.Equal("long", pos["side"]);
         Assert.Equal(0.015, (double)pos["size"]);
         Assert.Equal(59510.0, Stop()["trigger_price"]);
+
+        // 0.29 * 100 is a hair below 29 in binary floating point.
+        bridge.Submit("ETHUSD", 1, 3000, 2950, 3100, NextBar(), Mode.DryRun, 0.015, 0.29, 10, "");
+        Assert.Contains(" - LONG 0.29 eth-perp ", Lines()[0]);
     }
 
     [Fact]
@@ -206,6 +210,9 @@ public class BridgeTests
         var dry = OpenBtc(Mode.DryRun);
         Assert.Equal(St.DryRun, dry.State);
         Assert.StartsWith("DRY RUN - would send {\"client_order_id\":\"" + dry.Cid + "\"", dry.Note);
+        var eth = bridge.Open("ETHUSD", 1, 3000, 2950, 3100, NextBar(), Mode.DryRun, 0.015, 0.29, 10, "");
+        Assert.True(eth.LastOp.Wait(10000));
+        Assert.Contains("\"size\":0.29,", eth.Note);
 
         lock (venue.Gate) venue.Accounts.Add(new Dictionary<string, object> { { "id", "acct-s" }, { "status", "suspended" } });
         var rejected = OpenBtc(Mode.Live, "acct-s");

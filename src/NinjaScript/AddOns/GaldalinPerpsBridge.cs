@@ -186,12 +186,13 @@ namespace NinjaTrader.NinjaScript.AddOns
             var mkt = await Market(key, coin);         if (mkt == null) return;
             string marketId = Str(mkt, "market_id");
 
-            // Round DOWN to the market's size decimals.
+            // Round DOWN to the market's size decimals, once the product's floating-point error is
+            // rounded off (0.29 * 100 is a hair below 29).
             int dec = (int)Num(mkt, "size_decimals", 3);
             double maxLev = Num(mkt, "max_leverage", 0);
             // Example: size 0.0157 with 3 decimals gives Floor(15.7)/1000 = 0.015. A size below
             // one unit of the last decimal gives zero and is skipped.
-            double qty = Math.Floor(size * Math.Pow(10, dec)) / Math.Pow(10, dec);
+            double qty = Math.Floor(Math.Round(size * Math.Pow(10, dec), 9)) / Math.Pow(10, dec);
             if (qty <= 0) { Log("size " + size + " rounds to zero at " + dec + " decimals on " + marketId); return; }
             // A price of zero checks only the minimum size; the minimum order value waits until a
             // quote is known.
@@ -570,7 +571,7 @@ namespace NinjaTrader.NinjaScript.AddOns
                 int dec = (int)Num(mkt, "size_decimals", 3);
                 double maxLev = Num(mkt, "max_leverage", 0);
                 // Same rounding as Run, e.g. 0.0157 at 3 decimals gives 0.015.
-                t.Qty = Math.Floor(t.Size * Math.Pow(10, dec)) / Math.Pow(10, dec);
+                t.Qty = Math.Floor(Math.Round(t.Size * Math.Pow(10, dec), 9)) / Math.Pow(10, dec);
                 if (t.Qty <= 0) { t.To(GaldalinBridgeState.Skipped, "size rounds to zero"); return; }
                 string why = TooSmall(mkt, t.Qty, 0);
                 if (why != null) { t.To(GaldalinBridgeState.Skipped, why); return; }
