@@ -65,7 +65,7 @@ namespace NinjaTrader.NinjaScript.OptimizationFitnesses
                 return;
             }
 
-            Value = profit / Math.Max(0.05, ddPct);
+            Value = profit / Math.Max(GALDALINProfitOverDrawdown.MinDdPct, ddPct);
         }
 
         protected override void OnStateChange()
